@@ -1,0 +1,65 @@
+using litcore.iecef;
+using litsdk;
+using mshtml;
+using SHDocVw;
+
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+
+namespace pelnerio
+{
+    [ActivityInfo(Index = 40, Name = "窗口控制", Author = "jalvalia", IsFront = false, IsWinForm = true, RefFile = "Interop.SHDocVw.dll,Microsoft.mshtml.dll")]
+    public sealed class IEFormState : FormState
+    {
+
+
+        public override litsdk.ActivityGroup Group
+        {
+            get { return ActivityGroup.ie; }
+           
+        }
+
+
+
+        public override void Execute(ActivityContext context)
+        {
+            IELoad.Create();
+            _ = IELoad.wb;
+
+            // Form and control properties are changed on the main form's UI thread.
+            API.GetMainForm().Invoke(new EventHandler(delegate (object o, EventArgs a)
+            {
+                Form jctl = IELoad.wb.FindForm();
+
+                if (Show)
+                {
+                    // The browser sits two levels below a tab page; selecting that tab brings it
+                    // into view.
+                    TabPage jj = IELoad.wb.Parent.Parent as TabPage;
+                    if (jj != null)
+                    {
+                        var ct = jj.Parent as TabControl;
+                        if (ct != null)
+                            ct.SelectedTab = jj;
+                    }
+                    jctl.Location = new Point(0, 0);
+
+                }
+                else
+                {
+                    // Hiding moves the form three screen widths to the right instead of closing
+                    // it, so the browser and its page stay alive.
+                    jctl.Location = new Point(Screen.PrimaryScreen.Bounds.Width * 3, 0);
+                }
+
+                // Both branches size the form to the primary screen, so a later show needs no
+                // resize.
+                jctl.Width = Screen.PrimaryScreen.Bounds.Width;
+                jctl.Height = Screen.PrimaryScreen.Bounds.Height;
+
+                API.WriteLog("ok");
+            }));
+        }
+    }
+}

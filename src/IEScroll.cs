@@ -1,0 +1,84 @@
+using litsdk;
+using mshtml;
+using SHDocVw;
+using System.Drawing;
+using System.Windows.Forms;
+using litcore.iecef;
+
+namespace pelnerio
+{
+    [ActivityInfo(Name = "滚动条移动", IsFront = false, IsWinForm = true, RefFile = "Interop.SHDocVw.dll,Microsoft.mshtml.dll", Index = 55)]
+    public class IEScroll : Scroll
+    {
+        static IEScroll CURRENT;
+
+        public override void ShowConfig()
+        {
+            IELoad.Load();
+            base.ShowConfig();
+        }
+
+        public override ActivityGroup Group => ActivityGroup.SELECTWEB;
+
+        /// <summary>
+        /// The shared browser comes from IELoad.CURRENT, so a page must already be loaded there.
+        /// </summary>
+        public override void Execute(ActivityContext context)
+        {
+            IELoad.Load();
+
+            WebBrowser webBrowser = IELoad.CURRENT;
+
+            var pos = 0;
+            switch (ScrollType)
+            {
+                case litcore.ictype.ScrollType.TOP:
+                    HtmlWindow window = webBrowser.Document.Window;
+                    pos = 0;
+                    Rectangle scrollRectangle = ((HtmlElement)webBrowser.Document.Body).ScrollRectangle;
+                    window.ScrollTo(pos, scrollRectangle.Height);
+                    API.WriteLog.Invoke("TOP");
+                    break;
+                case litcore.ictype.ScrollType.BOTTOM:
+                    webBrowser.Document.Window.ScrollTo(0, 0);
+                    API.WriteLog.Invoke("BOTTOM");
+                    break;
+                case litcore.ictype.ScrollType.Y:
+                case litcore.ictype.ScrollType.X:
+                    {
+                        // Variables are substituted before parsing, so ScrollBy may hold a
+                        // variable reference that resolves to an integer.
+                        var by = context.ReplaceVar(this.ScrollBy);
+                        int will;
+                        if (int.TryParse(by, out will))
+                        {
+                            if (this.ScrollType == litcore.ictype.ScrollType.Y)
+                            {
+                                will = 0 - will;
+                            }
+                            // The scroll runs as script in the page's own window through the
+                            // ActiveX document, not through the managed HtmlWindow.
+                            IHTMLDocument2 windowObj = (((InternetExplorer)((WebBrowserBase)webBrowser).ActiveXInstance).Document as IHTMLDocument2);
+                            windowObj.parentWindow.execScript($"window.scrollBy(0,{will})", "JavaScript");
+                        }
+                        else
+                        {
+                            // Text that is not an integer stops the step, and nothing is scrolled.
+                            throw new System.Exception("无法转换为整数: " + by);
+
+                        }
+
+                        if (this.ScrollType == litcore.ictype.ScrollType.X)
+                        {
+                            API.WriteLog.Invoke("移动X坐标:" + by + " 像素");
+                        }
+                        else
+                        {
+                            API.WriteLog.Invoke("移动Y坐标的基准对象不是滚动条" + by + " 像素");
+                        }
+                        break;
+                    }
+            }
+        }
+    }
+}

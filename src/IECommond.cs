@@ -17,7 +17,7 @@ namespace pelnerio
 
         public override litsdk.ActivityGroup Group
         {
-            get { return ActivityGroup.ie; }
+            get { return ActivityGroup.IE浏览器; }
         }
 
 
@@ -30,6 +30,20 @@ namespace pelnerio
             _ = IELoad.wb;
 
             base.ShowConfig();
+        }
+
+        public override void Execute(ActivityContext context)
+        {
+            IELoad.Create();
+            if (CommondType == CommondType.Back)
+            {
+                IELoad.wb.GoBack();
+            }
+            else
+            {
+                IELoad.wb.Refresh();
+            }
+            API.WriteLog("ok:" + CommondType);
         }
 
     }

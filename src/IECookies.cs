@@ -19,7 +19,7 @@ namespace pelnerio
 
         public override litsdk.ActivityGroup Group
         {
-            get { return ActivityGroup.ie; }
+            get { return ActivityGroup.IE浏览器; }
         }
 
 

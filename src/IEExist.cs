@@ -23,8 +23,8 @@ namespace pelnerio
     {
         public override bool Execute(litsdk.ActivityContext context)
         {
-            IELoad.HBZBdQ0a4();
-            WebBrowser webBrowser = IELoad.z5F9iHQ98;
+            IELoad.Create();
+            WebBrowser webBrowser = IELoad.wb;
             try
             {
                 InternetExplorer @internet = (InternetExplorer)webBrowser.ActiveXInstance;

@@ -3,6 +3,7 @@ using SHDocVw;
 using System;
 using System.Windows.Forms;
 using litsdk;
+using pelnerio.Controls;
 
 namespace pelnerio
 {
@@ -22,8 +23,8 @@ namespace pelnerio
 				// same static instance.
 				if (IELoad.wb == null)
 				{
-					IELoad.wb = IELoadSDK.LoadIE().wb;
-					API.AddTabPage(IELoadSDK.LoadIE());
+					IELoad.wb = IEBrowser.Instance.Browser;
+					API.AddTabPage(IEBrowser.Instance);
 				}
 			}));
 		}

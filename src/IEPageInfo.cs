@@ -14,8 +14,8 @@ namespace pelnerio
         public override void Execute(ActivityContext context)
         {
             
-            IELoad.HBZBdQ0a4();
-            WebBrowser browser = IELoad.z5F9iHQ98;
+            IELoad.Create();
+            WebBrowser browser = IELoad.wb;
             if (!string.IsNullOrEmpty(HtmlVarName))
             {
                 // The body markup is the fallback that is kept when collecting the full markup
@@ -73,8 +73,8 @@ namespace pelnerio
 
         public override void ShowConfig()
         {
-            IELoad.HBZBdQ0a4();
-            WebBrowser browser =  IELoad.z5F9iHQ98;
+            IELoad.Create();
+            WebBrowser browser =  IELoad.wb;
             base.ShowConfig();
         }
         public static string GetHtml(WebBrowser Browser_Select)
@@ -119,7 +119,7 @@ namespace pelnerio
         }
         public override ActivityGroup Group
         {
-            get { return ActivityGroup.浏览器; }
+            get { return ActivityGroup.IE浏览器; }
         }
     }
 }

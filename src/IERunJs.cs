@@ -13,8 +13,8 @@ namespace pelnerio
     {
         public override void Execute(ActivityContext context)
         {
-            IELoad.HBZBdQ0a4();
-            WebBrowser browser = IELoad.z5F9iHQ98;
+            IELoad.Create();
+            WebBrowser browser = IELoad.wb;
             // Workflow variables are substituted into the script before it runs.
             string jsvlue = context.ReplaceVar(JsCode);
             InternetExplorer explorer = (InternetExplorer)browser.ActiveXInstance;
@@ -58,15 +58,15 @@ namespace pelnerio
 
         public override void ShowConfig()
         {
-            IELoad.HBZBdQ0a4();
-            WebBrowser browser = IELoad.z5F9iHQ98;
+            IELoad.Create();
+            WebBrowser browser = IELoad.wb;
             SupportSaveJsReturn = false;
             base.ShowConfig();
         }
 
         public override ActivityGroup Group
         {
-            get { return ActivityGroup.浏览器; }
+            get { return ActivityGroup.IE浏览器; }
         }
     }
 }

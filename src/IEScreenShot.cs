@@ -23,12 +23,23 @@ namespace pelnerio
 
         public override void ShowConfig()
         {
-            IELoad.Load();
+            IELoad.Create();
             ScreenShot.FullSupport = true;
             base.ShowConfig();
         }
 
-        public override ActivityGroup Group => ActivityGroup.SELECTWEB;
+        public override ActivityGroup Group => ActivityGroup.IE浏览器;
+
+        public override void Execute(ActivityContext context)
+        {
+            IELoad.Create();
+            string file = context.ReplaceVar(FilePath);
+            using (Bitmap image = GetPageImage(IELoad.wb, PixelFormat.Format24bppRgb))
+            {
+                image.Save(file, ImageFormat.Png);
+            }
+            API.WriteLog("ok:" + file);
+        }
 
         public const int GW_HWNDNEXT = 2;
 

@@ -14,20 +14,20 @@ namespace pelnerio
 
         public override void ShowConfig()
         {
-            IELoad.Load();
+            IELoad.Create();
             base.ShowConfig();
         }
 
-        public override ActivityGroup Group => ActivityGroup.SELECTWEB;
+        public override ActivityGroup Group => ActivityGroup.IE浏览器;
 
         /// <summary>
-        /// The shared browser comes from IELoad.CURRENT, so a page must already be loaded there.
+        /// The shared browser comes from IELoad.wb, so a page must already be loaded there.
         /// </summary>
         public override void Execute(ActivityContext context)
         {
-            IELoad.Load();
+            IELoad.Create();
 
-            WebBrowser webBrowser = IELoad.CURRENT;
+            WebBrowser webBrowser = IELoad.wb;
 
             var pos = 0;
             switch (ScrollType)

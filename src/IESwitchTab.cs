@@ -2,6 +2,7 @@ using litcore.iecef;
 using litcore.ictype;
 using litsdk;
 using mshtml;
+using pelnerio.Controls;
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -17,25 +18,25 @@ namespace pelnerio
     {
         public override void Execute(ActivityContext context)
         {
-            IELoad.LoadBrowser();
-            var com = IELoad.ControlSelected;
+            IELoad.Create();
+            var com = IELoad.wb;
             //获取标签名称
             string name = context.ReplaceVar(TabName);
 
-            WebBrowserEx _browser = null;
-            List<WebBrowserEx> ies = new List<WebBrowserEx>();
+            IEBrowser _browser = null;
+            List<IEBrowser> ies = new List<IEBrowser>();
             foreach (UserControl page in litsdk.API.GetTabPages())
             {
-                // The exact type is compared, so subclasses of WebBrowserEx are not collected as
+                // The exact type is compared, so subclasses of IEBrowser are not collected as
                 // browser tabs.
-                if (page.GetType() == typeof(WebBrowserEx))
+                if (page.GetType() == typeof(IEBrowser))
                 {
-                    ies.Add(page as WebBrowserEx);
+                    ies.Add(page as IEBrowser);
                     // If several tabs share the name, the last one in tab order is kept here. The
                     // exact-name search further down takes the first one instead.
                     if (page.AccessibleName == name)
                     {
-                        _browser = page as WebBrowserEx;
+                        _browser = page as IEBrowser;
                     }
                 }
             }
@@ -47,17 +48,17 @@ namespace pelnerio
                 if (_browser == null)
                 {
                     //新建标签
-                    WebBrowserEx page = new WebBrowserEx();
+                    IEBrowser page = new IEBrowser();
                     // The new tab's name is what later exact-name and pattern lookups compare
                     // against.
                     page.AccessibleName = name;
                     litsdk.API.AddTabPage(page);
-                    IELoad.ControlSelected = page.Browser;
+                    IELoad.wb = page.Browser;
                     litsdk.API.WriteLog("新建标签页：" + name);
                 }
                 else
                 {
-                    IELoad.ControlSelected = _browser.Browser;
+                    IELoad.wb = _browser.Browser;
                     litsdk.API.WriteLog("标签页已存在：" + name);
                 }
                 return;
@@ -66,7 +67,7 @@ namespace pelnerio
             if (DefaultTab)
             {
                 //默认标签
-                _browser = WebBrowserEx.GetDefault();
+                _browser = IEBrowser.Instance;
             }
             else if (LastTab)
             {
@@ -76,7 +77,7 @@ namespace pelnerio
             else if (UseRegex)
             {
                 //正则查找
-                foreach (WebBrowserEx page in ies)
+                foreach (IEBrowser page in ies)
                 {
                     // The tab name is used as the pattern itself, so regex metacharacters in it
                     // are not matched literally. The first tab in tab order that matches wins.
@@ -101,23 +102,23 @@ namespace pelnerio
             switch (SwitchTabType)
             {
                 case SwitchTabType.Switch:
-                    IELoad.ControlSelected = _browser.Browser;
+                    IELoad.wb = _browser.Browser;
                     litsdk.API.WriteLog("标签页切换成：" + _browser.AccessibleName);
                     break;
                 case SwitchTabType.Close:
                     // The default tab is kept open. Both close paths compare against it, so it is
                     // never closed by this step.
-                    if (_browser.Equals(WebBrowserEx.GetDefault()))
+                    if (_browser.Equals(IEBrowser.Instance))
                     {
                         throw new Exception("默认标签页不能关闭");
                     }
                     // This disposes the currently selected browser control, which is not
                     // necessarily the matched tab being closed.
-                    this.Dispose(IELoad.ControlSelected);
+                    this.Dispose(IELoad.wb);
                     litsdk.API.CloseTabPage(_browser);
                     // After a close, the selection always falls back to the default tab, even if a
                     // different tab had been selected.
-                    IELoad.ControlSelected = WebBrowserEx.GetDefault().Browser;
+                    IELoad.wb = IEBrowser.Instance.Browser;
                     litsdk.API.WriteLog("关闭标签页：" + _browser.AccessibleName);
                     break;
                 case SwitchTabType.CloseOthers:
@@ -128,7 +129,7 @@ namespace pelnerio
                         //遍历关闭其他的标签页
                         if (item.Equals(_browser))
                             continue;
-                        if (item.Equals(WebBrowserEx.GetDefault()))
+                        if (item.Equals(IEBrowser.Instance))
                             continue;
                         this.Dispose(item.Browser);
                         litsdk.API.CloseTabPage(item);
@@ -222,13 +223,13 @@ namespace pelnerio
         {
             get
             {
-                return ActivityGroup.IE;
+                return ActivityGroup.IE浏览器;
             }
         }
         public override void ShowConfig()
         {
-            IELoad.LoadBrowser();
-            var com = IELoad.ControlSelected;
+            IELoad.Create();
+            var com = IELoad.wb;
             base.ShowConfig();
         }
     }

@@ -16,8 +16,8 @@ namespace pelnerio
     {
         public override void Execute(ActivityContext context)
         {
-            IELoad.Load();
-            var IE = IELoad.IE;
+            IELoad.Create();
+            var IE = IELoad.wb;
 
             var sw = new Stopwatch();
             sw.Start();
@@ -134,6 +134,8 @@ namespace pelnerio
             }
         }
 
+        DateTime lastLogTime;
+
         /// <summary>
         /// Throttles progress logs: returns true at most once every 3 seconds and moves lastLogTime
         /// forward. Execute sets lastLogTime at start, so no progress message appears during the
@@ -152,10 +154,10 @@ namespace pelnerio
 
         public override void ShowConfig()
         {
-            IELoad.Load();
+            IELoad.Create();
             base.ShowConfig();
         }
 
-        public override ActivityGroup Group => ActivityGroup.IE;
+        public override ActivityGroup Group => ActivityGroup.IE浏览器;
     }
 }

@@ -23,8 +23,8 @@ namespace pelnerio
         public override void Execute(ActivityContext context)
         {
             // The browser has to be set up before Browser and its ActiveX instance are read.
-            IELoad.Init();
-            var browser = IELoad.Browser;
+            IELoad.Create();
+            var browser = IELoad.wb;
             var ie = (InternetExplorer)browser.ActiveXInstance;
             IHTMLDocument2 htmlDocument = null;
 
@@ -544,10 +544,10 @@ namespace pelnerio
         public override void ShowConfig()
         {
             // The browser is made ready before the configuration dialog opens.
-            IELoad.Init();
-            var browser = IELoad.Browser;
+            IELoad.Create();
+            var browser = IELoad.wb;
             base.ShowConfig();
         }
-        public override ActivityGroup Group { get => ActivityGroup.IE; }
+        public override ActivityGroup Group { get => ActivityGroup.IE浏览器; }
     }
 }

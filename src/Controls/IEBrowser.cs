@@ -37,6 +37,19 @@ namespace pelnerio.Controls
             }
         }
 
+        public IEBrowser()
+        {
+            this.InitializeComponent();
+            // The WebBrowser makes its ActiveX at its first navigation, so the blank start page is
+            // opened before the ActiveX is read.
+            this.Browser.Navigate(Resources.FrmMain_htmldocumentevents2_oncontextmenu);
+            this._ie = this.Browser.ActiveXInstance as InternetExplorer;
+            this._ie.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(this.OnDocumentComplete);
+            this._ie.NewWindow3 += new DWebBrowserEvents2_NewWindow3EventHandler(this.OnNewWindow3);
+            this._elementPicker = new xsAQe2AC7DPb7MtFNo.L6OqO5bbWUQdefYd4e(this.Browser);
+            this.timer.Start();
+        }
+
         private void OnFormDeactivate(object sender, EventArgs e)
         {
             this.timer.Enabled = false;

@@ -105,10 +105,10 @@ namespace pelnerio
                 string[] cx = cs[i].Split(new char[] { '=' });
                 if (cx.Length == 2)
                 {
-                    // Names and values are URL-encoded so they cannot break the cookie string;
-                    // spaces left in the name are stripped. Each cookie is scoped to path "/" and
+                    // Spaces are stripped from the name, then names and values are URL-encoded
+                    // so they cannot break the cookie string. Each cookie is scoped to path "/" and
                     // the current page host and is written through WinINet for the current URL.
-                    InternetSetCookie(IELoad.wb.Url.AbsoluteUri, null, new Cookie(HttpUtility.UrlEncode(cx[0]).Replace(" ", ""), HttpUtility.UrlEncode(cx[1]), "/", IELoad.wb.Url.Host).ToString());
+                    InternetSetCookie(IELoad.wb.Url.AbsoluteUri, null, new Cookie(HttpUtility.UrlEncode(cx[0].Replace(" ", "")), HttpUtility.UrlEncode(cx[1]), "/", IELoad.wb.Url.Host).ToString());
                 }
 
             }

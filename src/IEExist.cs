@@ -47,9 +47,9 @@ namespace pelnerio
                     // and a false result.
                     throw new Exception(Resources._3278f1eb9aa2f4da7567b53ed72dc33a + FrameName);
                 }
-                // Each line is one path. "a\r\nb" would join into "ab" because CRLF is removed
-                // before splitting on LF, so only bare LF separates paths.
-                List<string> list = context.ReplaceVar(XPathStr).Replace("\r\n", "").Split(new char[]
+                // Each line is one path. Carriage returns are removed before splitting on LF, so
+                // CRLF and LF both separate paths.
+                List<string> list = context.ReplaceVar(XPathStr).Replace("\r", "").Split(new char[]
                 {
                     '\n'
                 }).ToList<string>();

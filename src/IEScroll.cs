@@ -32,16 +32,16 @@ namespace pelnerio
             var pos = 0;
             switch (ScrollType)
             {
-                case litcore.ictype.ScrollType.TOP:
+                case litcore.ictype.ScrollType.BOTTOM:
                     HtmlWindow window = webBrowser.Document.Window;
                     pos = 0;
                     Rectangle scrollRectangle = ((HtmlElement)webBrowser.Document.Body).ScrollRectangle;
                     window.ScrollTo(pos, scrollRectangle.Height);
-                    API.WriteLog.Invoke("TOP");
-                    break;
-                case litcore.ictype.ScrollType.BOTTOM:
-                    webBrowser.Document.Window.ScrollTo(0, 0);
                     API.WriteLog.Invoke("BOTTOM");
+                    break;
+                case litcore.ictype.ScrollType.TOP:
+                    webBrowser.Document.Window.ScrollTo(0, 0);
+                    API.WriteLog.Invoke("TOP");
                     break;
                 case litcore.ictype.ScrollType.Y:
                 case litcore.ictype.ScrollType.X:
@@ -59,7 +59,8 @@ namespace pelnerio
                             // The scroll runs as script in the page's own window through the
                             // ActiveX document, not through the managed HtmlWindow.
                             IHTMLDocument2 windowObj = (((InternetExplorer)((WebBrowserBase)webBrowser).ActiveXInstance).Document as IHTMLDocument2);
-                            windowObj.parentWindow.execScript($"window.scrollBy(0,{will})", "JavaScript");
+                            string script = this.ScrollType == litcore.ictype.ScrollType.X ? $"window.scrollBy({will},0)" : $"window.scrollBy(0,{will})";
+                            windowObj.parentWindow.execScript(script, "JavaScript");
                         }
                         else
                         {

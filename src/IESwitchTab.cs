@@ -112,9 +112,8 @@ namespace pelnerio
                     {
                         throw new Exception("默认标签页不能关闭");
                     }
-                    // This disposes the currently selected browser control, which is not
-                    // necessarily the matched tab being closed.
-                    this.Dispose(IELoad.wb);
+                    // The browser of the tab being closed is disposed.
+                    this.Dispose(_browser.Browser);
                     litsdk.API.CloseTabPage(_browser);
                     // After a close, the selection always falls back to the default tab, even if a
                     // different tab had been selected.

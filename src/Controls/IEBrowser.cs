@@ -100,7 +100,7 @@ namespace pelnerio.Controls
                 string headers = null;
                 if (!string.IsNullOrEmpty(urlContext))
                 {
-                    headers = "" + urlContext;
+                    headers = "Referer: " + urlContext;
                 }
                 // The new tab inherits the Tag flag, so its own pop-ups also open as tabs.
                 ieBrowser.Browser.Tag = flag;

@@ -382,7 +382,7 @@ namespace pelnerio
 
                                 if (_currTop.parentElement == _top)
                                 {
-                                    list.Add(_currTop);
+                                    list.Add(item as IHTMLElement);
                                     break;
                                 }
 

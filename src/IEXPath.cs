@@ -298,6 +298,9 @@ namespace pelnerio
                 // Splitting "/html/body" gives "", "html", "body". The leading empty entry comes
                 // from the first '/' and is dropped, so every path must start with '/'.
                 xplist.RemoveAt(0);
+                // An empty line has no steps and matches nothing.
+                if (xplist.Count == 0)
+                    continue;
 
                 //对每个xpath操作
                 var list1 = new List<IHTMLElement>();
@@ -369,6 +372,10 @@ namespace pelnerio
                 {
                     foreach (var _top in input)
                     {
+                        // The input element itself is a candidate too, so the next step also finds
+                        // its children. An element below several input elements is kept once.
+                        if (!list.Contains(_top))
+                            list.Add(_top);
                         foreach (var item in htmlDoc.all)
                         {
                             var _currTop = item as IHTMLElement;
@@ -382,7 +389,8 @@ namespace pelnerio
 
                                 if (_currTop.parentElement == _top)
                                 {
-                                    list.Add(item as IHTMLElement);
+                                    if (!list.Contains(item as IHTMLElement))
+                                        list.Add(item as IHTMLElement);
                                     break;
                                 }
 
@@ -439,7 +447,8 @@ namespace pelnerio
                             {
                                 if (filter.Contains('='))
                                 {
-                                    string[] fs = filter.Split('=');
+                                    // Only the first '=' separates, so a value may hold '='.
+                                    string[] fs = filter.Split(new[] { '=' }, 2);
                                     if (fs.Length == 1)
                                     {
                                         throw new Exception("条件语句书写错误！");

@@ -22,7 +22,12 @@ namespace pelnerio.Tests
 
         private static List<string> Find(params string[] xpaths)
         {
-            var found = IEXPath.GetHTMLElementsByXPath(new HTMLDocumentClass(Page), xpaths.ToList());
+            return FindIn(Page, xpaths);
+        }
+
+        private static List<string> FindIn(string page, params string[] xpaths)
+        {
+            var found = IEXPath.GetHTMLElementsByXPath(new HTMLDocumentClass(page), xpaths.ToList());
             return found.Select(e => e.innerText).ToList();
         }
 
@@ -36,6 +41,8 @@ namespace pelnerio.Tests
             // A position counts same-tag siblings whether or not they pass the other filters.
             Assert.Equal(new[] { "onetwo" }, Find("/html/body/div[@class='list'][2]"));
             Assert.Empty(Find("/html/body/div[@class='list'][1]"));
+            // The value is all that follows the first '='.
+            Assert.Empty(Find("/html/body/div/a[@name='second=x']"));
         }
 
         [Fact]
@@ -43,6 +50,8 @@ namespace pelnerio.Tests
         {
             Assert.Equal(new[] { "S" }, Find("/html/body/table", "/html/body/span", "/html/body/div"));
             Assert.Empty(Find("/html/body/table", "/html/body/div[3]"));
+            // An empty line, such as a trailing newline, matches nothing.
+            Assert.Empty(Find("/html/body/table", ""));
         }
 
         [Fact]
@@ -50,6 +59,10 @@ namespace pelnerio.Tests
         {
             Assert.Equal(new[] { "A", "B" }, Find("//a"));
             Assert.Equal(new[] { "one", "two" }, Find("/html//p"));
+            // The element above // is among the candidates, so its own children are found.
+            Assert.Equal(new[] { "A", "B" }, Find("/html/body/div//a"));
+            // An element below several matched ancestors is found once.
+            Assert.Equal(new[] { "A" }, FindIn("<html><body><div><div><div><a>A</a></div></div></div></body></html>", "//div//a"));
             Assert.Equal(new[] { "AB", "S", "onetwo" }, Find("/html/body/*"));
             // With *, a position is still counted among siblings of the same tag.
             Assert.Equal(new[] { "onetwo" }, Find("/html/body/*[2]"));

@@ -167,7 +167,17 @@ namespace pelnerio
             {
                 object index = i;
                 var frame = doc2.frames.item(ref index) as HTMLWindow2Class;
-                string url = frame.document.url;
+                string url;
+                try
+                {
+                    url = frame.document.url;
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // A frame from another origin denies access to its document. It is skipped
+                    // and the other frames are still searched.
+                    continue;
+                }
                 if (url.IndexOf('/', 10) > -1)
                 {
                     url = url.Substring(0, url.IndexOf('/', 10));
@@ -230,7 +240,16 @@ namespace pelnerio
                     return ConvertHelper.ToIHTMLDocument2(iframe.contentWindow);
                 }
 
-                IHTMLDocument2 doc = FindIFrame(frameName, ((IHTMLWindow2)iframe.contentWindow).document);
+                IHTMLDocument2 doc;
+                try
+                {
+                    doc = FindIFrame(frameName, ((IHTMLWindow2)iframe.contentWindow).document);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    // As in FindFrame, an iframe from another origin is skipped.
+                    continue;
+                }
                 if (doc != null)
                     return doc;
             }
@@ -240,8 +259,16 @@ namespace pelnerio
             for (int i = 0; i < doc2.frames.length; i++)
             {
                 object index = i;
-                var frameDoc = ConvertHelper.ToIHTMLDocument2(doc2.frames.item(ref index) as HTMLWindow2Class);
-                IHTMLDocument2 doc = FindIFrame(frameName, frameDoc);
+                IHTMLDocument2 doc;
+                try
+                {
+                    var frameDoc = ConvertHelper.ToIHTMLDocument2(doc2.frames.item(ref index) as HTMLWindow2Class);
+                    doc = FindIFrame(frameName, frameDoc);
+                }
+                catch (UnauthorizedAccessException)
+                {
+                    continue;
+                }
                 if (doc != null)
                     return doc;
             }

@@ -53,6 +53,11 @@ namespace pelnerio
                                 {
                                     API.WriteLog("没有找到iframe：" + FrameName + ",继续等待...");
                                 }
+                                // The same limit as for the element applies to the frame.
+                                if (sw.ElapsedMilliseconds > TimeOutMillisecond)
+                                {
+                                    throw new Exception("等待元素超时");
+                                }
                                 Thread.Sleep(100);
                                 Application.DoEvents();
                                 context.ThrowIfCancellationRequested();
@@ -72,7 +77,8 @@ namespace pelnerio
                     var l = new List<IHTMLElement>();
 
                     //开始自带的元素定位查找
-                    var paths = ((string)context.ReplaceVar(XPathStr)).Replace("\t", "").Split('\n').ToList();
+                    // Carriage returns are removed too, so CRLF and LF both separate paths.
+                    var paths = ((string)context.ReplaceVar(XPathStr)).Replace("\t", "").Replace("\r", "").Split('\n').ToList();
                     l = IEXPath.GetHTMLElementsByXPath(doc, paths);
                     // No match means the element is absent. That ends a wait for disappearance,
                     // but a wait for appearance keeps polling.
@@ -107,8 +113,8 @@ namespace pelnerio
                         }
                     }
 
-                    // The limit is checked only after a search, so one search always runs even
-                    // when TimeOutMillisecond is zero or negative.
+                    // Once the document is found, the limit is checked only after a search, so one
+                    // search always runs even when TimeOutMillisecond is zero or negative.
                     if (sw.ElapsedMilliseconds > TimeOutMillisecond)
                     {
                         throw new Exception("等待元素超时");

@@ -61,6 +61,9 @@ namespace pelnerio
         [DllImport("user32.dll", SetLastError = true)]
         static extern IntPtr FindWindowEx(IntPtr parentHandle, IntPtr childAfter, string className, string windowTitle);
 
+        [DllImport("gdi32.dll")]
+        static extern bool DeleteObject(IntPtr hObject);
+
 
         static IEScreenShot CURRENT;
 
@@ -118,6 +121,11 @@ namespace pelnerio
 
                 for (int k = i; k >= 0; k--)
                 {
+                    // The previous tile's objects are disposed before this tile makes new ones.
+                    gp?.Dispose();
+                    image?.Dispose();
+                    imageSrc?.Dispose();
+                    graphics?.Dispose();
                     graphics = Graphics.FromImage(bitmap);
                     IntPtr hdc2 = graphics.GetHdc();
                     ((HTMLDocument)window).documentElement.setAttribute("scrollTop", (clientHeight - 5) * k, 0);
@@ -132,7 +140,10 @@ namespace pelnerio
                     graphics.Flush();
 
 #pragma warning disable CA1416 // 验证平台兼容性
-                    imageSrc = Image.FromHbitmap(bitmap.GetHbitmap());
+                    // FromHbitmap copies the GDI bitmap, which is then deleted.
+                    IntPtr hBitmap = bitmap.GetHbitmap();
+                    imageSrc = Image.FromHbitmap(hBitmap);
+                    DeleteObject(hBitmap);
 #pragma warning restore CA1416 // 验证平台兼容性
 
                     // Each tile is shrunk by the crop offsets, and drawing the source at negative
@@ -153,8 +164,8 @@ namespace pelnerio
 
             window.close();
             window = null;
-            // Only the objects from the last tile iteration are disposed here. This assumes the
-            // loops ran at least once, otherwise these are null.
+            // The objects from the last tile iteration are disposed here, the others were in the
+            // loop. This assumes the loops ran at least once, otherwise these are null.
             graphics.Dispose();
             g.Dispose();
             graphics2.Dispose();

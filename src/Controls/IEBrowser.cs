@@ -155,6 +155,10 @@ namespace pelnerio.Controls
                 bool flag2 = form != null;
                 if (flag2)
                 {
+                    // Removing before adding keeps one handler each when the parent changes again
+                    // within the same form.
+                    form.Deactivate -= new EventHandler(this.OnFormDeactivate);
+                    form.Activated -= new EventHandler(this.OnFormActivated);
                     form.Deactivate += new EventHandler(this.OnFormDeactivate);
                     form.Activated += new EventHandler(this.OnFormActivated);
                 }

@@ -397,11 +397,13 @@ namespace pelnerio
                 }
                 else
                 {
+                    // An element below several input elements is kept once.
+                    var added = new HashSet<IHTMLElement>();
                     foreach (var _top in input)
                     {
                         // The input element itself is a candidate too, so the next step also finds
-                        // its children. An element below several input elements is kept once.
-                        if (!list.Contains(_top))
+                        // its children.
+                        if (added.Add(_top))
                             list.Add(_top);
                         foreach (var item in htmlDoc.all)
                         {
@@ -416,7 +418,7 @@ namespace pelnerio
 
                                 if (_currTop.parentElement == _top)
                                 {
-                                    if (!list.Contains(item as IHTMLElement))
+                                    if (added.Add(item as IHTMLElement))
                                         list.Add(item as IHTMLElement);
                                     break;
                                 }

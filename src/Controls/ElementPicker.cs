@@ -4,19 +4,19 @@ using System.Windows.Forms;
 using mshtml;
 using litsdk;
 
-namespace pelnerio.xsAQe2AC7DPb7MtFNo
+namespace pelnerio.Controls
 {
     /// <summary>
     /// Element picker of the browser panel: gives the path of the element under the mouse, in the
     /// form IEXPath.GetHTMLElementsByXPath reads.
     /// </summary>
-    internal class L6OqO5bbWUQdefYd4e
+    internal class ElementPicker
     {
         private readonly WebBrowser _browser;
 
         private string _lastXPath;
 
-        internal L6OqO5bbWUQdefYd4e(WebBrowser browser)
+        internal ElementPicker(WebBrowser browser)
         {
             this._browser = browser;
         }
@@ -25,7 +25,7 @@ namespace pelnerio.xsAQe2AC7DPb7MtFNo
         /// Called on each timer tick while unlocked. The receiver only hears of a path when it
         /// differs from the last one.
         /// </summary>
-        internal void oOUPVTHhU(Action<string> receiver)
+        internal void PickUnderMouse(Action<string> receiver)
         {
             string xpath = this.GetXPathUnderMouse();
             if (xpath != this._lastXPath)
@@ -38,7 +38,7 @@ namespace pelnerio.xsAQe2AC7DPb7MtFNo
         /// <summary>
         /// Called when a right-click locks the picker: the element right-clicked is picked.
         /// </summary>
-        internal void CXCy8vP08()
+        internal void PickOnLock()
         {
             API.SetXPath(this.GetXPathUnderMouse());
         }

@@ -46,7 +46,7 @@ namespace pelnerio.Controls
             this._ie = this.Browser.ActiveXInstance as InternetExplorer;
             this._ie.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(this.OnDocumentComplete);
             this._ie.NewWindow3 += new DWebBrowserEvents2_NewWindow3EventHandler(this.OnNewWindow3);
-            this._elementPicker = new xsAQe2AC7DPb7MtFNo.L6OqO5bbWUQdefYd4e(this.Browser);
+            this._elementPicker = new ElementPicker(this.Browser);
             this.timer.Start();
         }
 
@@ -84,7 +84,7 @@ namespace pelnerio.Controls
             this.IsLocked = !this.IsLocked;
             if (this.IsLocked)
             {
-                this._elementPicker.CXCy8vP08();
+                this._elementPicker.PickOnLock();
             }
         }
 
@@ -138,7 +138,7 @@ namespace pelnerio.Controls
                     bool flag2 = API.SetXPath != null;
                     if (flag2)
                     {
-                        this._elementPicker.oOUPVTHhU(API.SetXPath);
+                        this._elementPicker.PickUnderMouse(API.SetXPath);
                     }
                 }
             }
@@ -216,7 +216,7 @@ namespace pelnerio.Controls
 
         internal bool IsLocked;
 
-        private xsAQe2AC7DPb7MtFNo.L6OqO5bbWUQdefYd4e _elementPicker;
+        private ElementPicker _elementPicker;
 
         private IContainer components;
 

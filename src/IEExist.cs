@@ -45,7 +45,7 @@ namespace pelnerio
                 {
                     // A missing frame raises an error that the catch below turns into a log entry
                     // and a false result.
-                    throw new Exception(Resources._3278f1eb9aa2f4da7567b53ed72dc33a + FrameName);
+                    throw new Exception(Resources.IEExist_Execute_没有找到Frame + FrameName);
                 }
                 // Each line is one path. Carriage returns are removed before splitting on LF, so
                 // CRLF and LF both separate paths.

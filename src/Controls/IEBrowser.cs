@@ -42,7 +42,7 @@ namespace pelnerio.Controls
             this.InitializeComponent();
             // The WebBrowser makes its ActiveX at its first navigation, so the blank start page is
             // opened before the ActiveX is read.
-            this.Browser.Navigate(Resources.FrmMain_htmldocumentevents2_oncontextmenu);
+            this.Browser.Navigate(Resources.IEBrowser_BlankPage);
             this._ie = this.Browser.ActiveXInstance as InternetExplorer;
             this._ie.DocumentComplete += new DWebBrowserEvents2_DocumentCompleteEventHandler(this.OnDocumentComplete);
             this._ie.NewWindow3 += new DWebBrowserEvents2_NewWindow3EventHandler(this.OnNewWindow3);
@@ -63,14 +63,14 @@ namespace pelnerio.Controls
         private void OnDocumentComplete(object pDisp, ref object url)
         {
             // A document whose url equals this resource gets no scripts or handler.
-            if (url.Equals(Resources.FrmMain_htmldocumentevents2_oncontextmenu))
+            if (url.Equals(Resources.IEBrowser_BlankPage))
             {
                 return;
             }
             IHTMLWindow2 htmlWindow = (this._ie.Document as IHTMLDocument2).parentWindow;
-            htmlWindow.execScript(Resources.FrmMain_htmldocumentevents2_oncontextmenu_1, Resources.FrmMain_htmldocumentevents2_oncontextmenu_2);
-            htmlWindow.execScript(Resources.FrmMain_htmldocumentevents2_oncontextmenu_3, Resources.FrmMain_htmldocumentevents2_oncontextmenu_2);
-            htmlWindow.execScript(Resources.FrmMain_htmldocumentevents2_oncontextmenu_4, Resources.FrmMain_htmldocumentevents2_oncontextmenu_2);
+            htmlWindow.execScript(Resources.IEBrowser_NoContextMenuScript, Resources.IEBrowser_ScriptLanguage);
+            htmlWindow.execScript(Resources.IEBrowser_NoErrorDialogScript, Resources.IEBrowser_ScriptLanguage);
+            htmlWindow.execScript(Resources.IEBrowser_NoSelectScript, Resources.IEBrowser_ScriptLanguage);
             // Removing before adding keeps exactly one handler when DocumentComplete fires again
             // for the same document.
             this.Browser.Document.ContextMenuShowing -= new HtmlElementEventHandler(this.OnContextMenuShowing);

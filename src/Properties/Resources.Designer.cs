@@ -30,22 +30,22 @@ namespace pelnerio.Properties
         }
 
         /// <summary>The blank page the browser starts on; it gets no scripts.</summary>
-        internal static string FrmMain_htmldocumentevents2_oncontextmenu => Get("FrmMain_htmldocumentevents2_oncontextmenu");
+        internal static string IEBrowser_BlankPage => Get("IEBrowser_BlankPage");
 
         /// <summary>Script that turns off the browser's context menu.</summary>
-        internal static string FrmMain_htmldocumentevents2_oncontextmenu_1 => Get("FrmMain_htmldocumentevents2_oncontextmenu_1");
+        internal static string IEBrowser_NoContextMenuScript => Get("IEBrowser_NoContextMenuScript");
 
         /// <summary>The language of the scripts.</summary>
-        internal static string FrmMain_htmldocumentevents2_oncontextmenu_2 => Get("FrmMain_htmldocumentevents2_oncontextmenu_2");
+        internal static string IEBrowser_ScriptLanguage => Get("IEBrowser_ScriptLanguage");
 
         /// <summary>Script that turns off script-error dialogs.</summary>
-        internal static string FrmMain_htmldocumentevents2_oncontextmenu_3 => Get("FrmMain_htmldocumentevents2_oncontextmenu_3");
+        internal static string IEBrowser_NoErrorDialogScript => Get("IEBrowser_NoErrorDialogScript");
 
         /// <summary>Script that turns off text selection.</summary>
-        internal static string FrmMain_htmldocumentevents2_oncontextmenu_4 => Get("FrmMain_htmldocumentevents2_oncontextmenu_4");
+        internal static string IEBrowser_NoSelectScript => Get("IEBrowser_NoSelectScript");
 
         /// <summary>Put before the name of a frame that was not found.</summary>
-        internal static string _3278f1eb9aa2f4da7567b53ed72dc33a => Get("_3278f1eb9aa2f4da7567b53ed72dc33a");
+        internal static string IEExist_Execute_没有找到Frame => Get("IEExist_Execute_没有找到Frame");
 
         /// <summary>Reports the count of elements found as {0}.</summary>
         internal static string IEExist_Execute_找到 => Get("IEExist_Execute_找到");

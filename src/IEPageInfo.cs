@@ -77,26 +77,26 @@ namespace pelnerio
             WebBrowser browser =  IELoad.wb;
             base.ShowConfig();
         }
-        public static string GetHtml(WebBrowser Browser_Select)
+        public static string GetHtml(WebBrowser browser)
         {
-            HtmlElementCollection elementsByTagName = Browser_Select.Document.GetElementsByTagName("HTML");
-            string ejemrU = string.Empty;
-            foreach (HtmlElement levnPG in elementsByTagName)
+            HtmlElementCollection elementsByTagName = browser.Document.GetElementsByTagName("HTML");
+            string html = string.Empty;
+            foreach (HtmlElement element in elementsByTagName)
             {
                 // Only root HTML elements are taken, so markup nested inside another HTML element
                 // is not added twice.
-                if (levnPG.Parent == null)
+                if (element.Parent == null)
                 {
-                    ejemrU += levnPG.OuterHtml;
+                    html += element.OuterHtml;
                 }
             }
             // Frame markup is appended after the top document, depth first, so each frame follows
             // its parent.
-            foreach (HtmlWindow x in Browser_Select.Document.Window.Frames)
+            foreach (HtmlWindow x in browser.Document.Window.Frames)
             {
-                AppendFrameHtml(x, ref ejemrU);
+                AppendFrameHtml(x, ref html);
             }
-            return ejemrU;
+            return html;
         }
 
         /// <summary>
@@ -105,11 +105,11 @@ namespace pelnerio
         /// </summary>
         private static void AppendFrameHtml(HtmlWindow window, ref string doc)
         {
-            foreach (HtmlElement levnPG in window.Document.GetElementsByTagName("HTML"))
+            foreach (HtmlElement element in window.Document.GetElementsByTagName("HTML"))
             {
-                if (levnPG.Parent == null)
+                if (element.Parent == null)
                 {
-                    doc += levnPG.OuterHtml;
+                    doc += element.OuterHtml;
                 }
             }
             foreach (HtmlWindow x in window.Document.Window.Frames)

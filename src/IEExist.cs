@@ -29,8 +29,7 @@ namespace pelnerio
             {
                 InternetExplorer @internet = (InternetExplorer)webBrowser.ActiveXInstance;
                 IHTMLDocument2 htmldocument;
-                bool flag3 = !string.IsNullOrEmpty(FrameName);
-                if (flag3)
+                if (!string.IsNullOrEmpty(FrameName))
                 {
                     // Frame lookup starts from the WebBrowser DOM; without a frame name the top
                     // document is used.
@@ -40,8 +39,7 @@ namespace pelnerio
                 {
                     htmldocument = @internet.Document as IHTMLDocument2;
                 }
-                bool flag2 = htmldocument == null;
-                if (flag2)
+                if (htmldocument == null)
                 {
                     // A missing frame raises an error that the catch below turns into a log entry
                     // and a false result.
@@ -54,8 +52,7 @@ namespace pelnerio
                     '\n'
                 }).ToList<string>();
                 List<IHTMLElement> list2 = IEXPath.GetHTMLElementsByXPath(htmldocument, list);
-                bool flag5 = list2.Count == 0;
-                if (flag5)
+                if (list2.Count == 0)
                 {
                     // No match is a normal false result, not an error.
                     API.WriteLog("目标元素不存在，");

@@ -90,11 +90,11 @@ namespace pelnerio.Controls
 
         private void OnNewWindow3(ref object ppDisp, ref bool cancel, uint flags, string urlContext, string url)
         {
-            bool flag = Convert.ToBoolean(this.Browser.Tag);
+            bool newTab = Convert.ToBoolean(this.Browser.Tag);
             // The pop-up is always cancelled. It opens either in a new tab or in this same
             // browser.
             cancel = true;
-            if (flag)
+            if (newTab)
             {
                 IEBrowser ieBrowser = new IEBrowser();
                 string headers = null;
@@ -103,7 +103,7 @@ namespace pelnerio.Controls
                     headers = "Referer: " + urlContext;
                 }
                 // The new tab inherits the Tag flag, so its own pop-ups also open as tabs.
-                ieBrowser.Browser.Tag = flag;
+                ieBrowser.Browser.Tag = newTab;
                 object navigateFlags = null;
                 object targetFrame = null;
                 object postData = null;
@@ -128,15 +128,12 @@ namespace pelnerio.Controls
         {
             if (!this.IsLocked && !this.IsDisposed)
             {
-                Rectangle clientRectangle = this.ClientRectangle;
                 // Picking runs only while the cursor is over this control. Without this check,
                 // hovering anywhere would move the selection.
-                bool flag = clientRectangle.Contains(this.PointToClient(Control.MousePosition));
-                if (flag)
+                if (this.ClientRectangle.Contains(this.PointToClient(Control.MousePosition)))
                 {
                     // Nothing is picked until a SetXPath receiver exists.
-                    bool flag2 = API.SetXPath != null;
-                    if (flag2)
+                    if (API.SetXPath != null)
                     {
                         this._elementPicker.PickUnderMouse(API.SetXPath);
                     }
@@ -148,12 +145,10 @@ namespace pelnerio.Controls
         {
             // Form activation hooks are added only when a design activity context exists. Dispose
             // checks the same condition before unhooking.
-            bool flag = API.GetDesignActivityContext != null;
-            if (flag)
+            if (API.GetDesignActivityContext != null)
             {
                 Form form = this.FindForm();
-                bool flag2 = form != null;
-                if (flag2)
+                if (form != null)
                 {
                     // Removing before adding keeps one handler each when the parent changes again
                     // within the same form.
@@ -173,8 +168,7 @@ namespace pelnerio.Controls
             }
             // The form is found again here. If the control has already left its form, the handlers
             // stay attached to that form.
-            bool flag2 = API.GetDesignActivityContext != null;
-            if (flag2)
+            if (API.GetDesignActivityContext != null)
             {
                 Form form = this.FindForm();
                 if (form != null)

@@ -27,7 +27,6 @@ namespace pelnerio
             // Make sure the shared browser exists before the base class builds the configuration
             // UI, which may use it.
             IELoad.Create();
-            _ = IELoad.wb;
 
             base.ShowConfig();
         }

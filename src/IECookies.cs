@@ -32,7 +32,6 @@ namespace pelnerio
         public override void ShowConfig()
         {
             IELoad.Create();
-            _ = IELoad.wb;
 
             base.ShowConfig();
         }
@@ -42,7 +41,6 @@ namespace pelnerio
         public override void Execute(ActivityContext context)
         {
             IELoad.Create();
-            _ = IELoad.wb;
 
             string cookie;
 

@@ -25,7 +25,6 @@ namespace pelnerio
         public override void Execute(ActivityContext context)
         {
             IELoad.Create();
-            _ = IELoad.wb;
 
             // Form and control properties are changed on the main form's UI thread.
             API.GetMainForm().Invoke(new EventHandler(delegate (object o, EventArgs a)

@@ -27,7 +27,6 @@ namespace pelnerio
         public override void ShowConfig()
         {
             IELoad.Create();
-            _ = IELoad.wb;
 
             litcore.iecef.Navigate.SupportReferer = true;
             base.ShowConfig();
@@ -37,7 +36,6 @@ namespace pelnerio
         public override void Execute(ActivityContext context)
         {
             IELoad.Create();
-            _ = IELoad.wb;
 
             string url = context.ReplaceVar(this.Url);
 

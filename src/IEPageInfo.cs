@@ -74,7 +74,6 @@ namespace pelnerio
         public override void ShowConfig()
         {
             IELoad.Create();
-            WebBrowser browser =  IELoad.wb;
             base.ShowConfig();
         }
         public static string GetHtml(WebBrowser browser)

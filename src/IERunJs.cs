@@ -59,7 +59,6 @@ namespace pelnerio
         public override void ShowConfig()
         {
             IELoad.Create();
-            WebBrowser browser = IELoad.wb;
             SupportSaveJsReturn = false;
             base.ShowConfig();
         }

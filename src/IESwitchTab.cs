@@ -19,7 +19,6 @@ namespace pelnerio
         public override void Execute(ActivityContext context)
         {
             IELoad.Create();
-            var com = IELoad.wb;
             //获取标签名称
             string name = context.ReplaceVar(TabName);
 
@@ -228,7 +227,6 @@ namespace pelnerio
         public override void ShowConfig()
         {
             IELoad.Create();
-            var com = IELoad.wb;
             base.ShowConfig();
         }
     }

@@ -583,7 +583,6 @@ namespace pelnerio
         {
             // The browser is made ready before the configuration dialog opens.
             IELoad.Create();
-            var browser = IELoad.wb;
             base.ShowConfig();
         }
         public override ActivityGroup Group { get => ActivityGroup.IE浏览器; }

@@ -33,8 +33,6 @@ namespace pelnerio
                     throw new Exception("xpath为空");
                 }
 
-                path.Replace("\t", "").Split('\n').ToList();
-
                 while (true)
                 {
                     var inspwb = (InternetExplorer)IE.ActiveXInstance;
@@ -49,7 +47,7 @@ namespace pelnerio
                         {
                             if (WaitIframe)
                             {
-                                if (console())
+                                if (ShouldLog())
                                 {
                                     API.WriteLog("没有找到iframe：" + FrameName + ",继续等待...");
                                 }
@@ -86,7 +84,7 @@ namespace pelnerio
                     {
                         if (WaitAppear)
                         {
-                            if (console())
+                            if (ShouldLog())
                             {
                                 API.WriteLog("没有找到元素,继续等待...");
                             }
@@ -106,7 +104,7 @@ namespace pelnerio
                         }
                         else
                         {
-                            if (console())
+                            if (ShouldLog())
                             {
                                 API.WriteLog("元素仍然存在,继续等待...");
                             }
@@ -147,7 +145,7 @@ namespace pelnerio
         /// forward. Execute sets lastLogTime at start, so no progress message appears during the
         /// first 3 seconds.
         /// </summary>
-        bool console()
+        bool ShouldLog()
         {
             if (lastLogTime.AddSeconds(3) < DateTime.Now)
             {

@@ -29,33 +29,33 @@ namespace pelnerio
             // Form and control properties are changed on the main form's UI thread.
             API.GetMainForm().Invoke(new EventHandler(delegate (object o, EventArgs a)
             {
-                Form jctl = IELoad.wb.FindForm();
+                Form form = IELoad.wb.FindForm();
 
                 if (Show)
                 {
                     // The browser sits two levels below a tab page; selecting that tab brings it
                     // into view.
-                    TabPage jj = IELoad.wb.Parent.Parent as TabPage;
-                    if (jj != null)
+                    TabPage tabPage = IELoad.wb.Parent.Parent as TabPage;
+                    if (tabPage != null)
                     {
-                        var ct = jj.Parent as TabControl;
-                        if (ct != null)
-                            ct.SelectedTab = jj;
+                        var tabControl = tabPage.Parent as TabControl;
+                        if (tabControl != null)
+                            tabControl.SelectedTab = tabPage;
                     }
-                    jctl.Location = new Point(0, 0);
+                    form.Location = new Point(0, 0);
 
                 }
                 else
                 {
                     // Hiding moves the form three screen widths to the right instead of closing
                     // it, so the browser and its page stay alive.
-                    jctl.Location = new Point(Screen.PrimaryScreen.Bounds.Width * 3, 0);
+                    form.Location = new Point(Screen.PrimaryScreen.Bounds.Width * 3, 0);
                 }
 
                 // Both branches size the form to the primary screen, so a later show needs no
                 // resize.
-                jctl.Width = Screen.PrimaryScreen.Bounds.Width;
-                jctl.Height = Screen.PrimaryScreen.Bounds.Height;
+                form.Width = Screen.PrimaryScreen.Bounds.Width;
+                form.Height = Screen.PrimaryScreen.Bounds.Height;
 
                 API.WriteLog("ok");
             }));

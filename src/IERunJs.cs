@@ -16,9 +16,9 @@ namespace pelnerio
             IELoad.Create();
             WebBrowser browser = IELoad.wb;
             // Workflow variables are substituted into the script before it runs.
-            string jsvlue = context.ReplaceVar(JsCode);
+            string js = context.ReplaceVar(JsCode);
             InternetExplorer explorer = (InternetExplorer)browser.ActiveXInstance;
-            object a = null;
+            object result = null;
             IHTMLDocument2 document2 = null;
             if (!string.IsNullOrEmpty(FrameName))
             {
@@ -35,17 +35,17 @@ namespace pelnerio
             {
                 throw new Exception("无法获取iframe框架:" + FrameName);
             }
-            a = document2.parentWindow.execScript(jsvlue, "JavaScript");
+            result = document2.parentWindow.execScript(js, "JavaScript");
             if (!string.IsNullOrEmpty(SaveVarName))
             {
                 // A script that returns nothing stores an empty string, so the variable is always
                 // set.
-                if (a == null)
+                if (result == null)
                 {
-                    a = "";
+                    result = "";
                 }
-                context.SetVarStr(SaveVarName, a.ToString());
-                API.WriteLog(string.Format("设置变量'{0}'的值为长度'{1}'",SaveVarName, a.ToString().Length));
+                context.SetVarStr(SaveVarName, result.ToString());
+                API.WriteLog(string.Format("设置变量'{0}'的值为长度'{1}'",SaveVarName, result.ToString().Length));
             }
             else
             {

@@ -453,25 +453,25 @@ namespace pelnerio
                     // the element is tested, so it gives a 1-based position among same-tag
                     // siblings, whether or not they pass the filters. For div, span, div, the
                     // second div has count 2 and matches "div[2]".
-                    var queue = new Dictionary<string, int>();
+                    var tagCount = new Dictionary<string, int>();
                     foreach (var item in docAll2)
                     {
                         var e = item as IHTMLElement;
 
-                        if (queue.ContainsKey(e.tagName))
+                        if (tagCount.ContainsKey(e.tagName))
                         {
-                            queue[e.tagName]++;
+                            tagCount[e.tagName]++;
                         }
                         else
                         {
-                            queue.Add(e.tagName, 1);
+                            tagCount.Add(e.tagName, 1);
                         }
 
                         // "*" accepts any tag. Otherwise the tag is compared ignoring case,
                         // because tagName is usually reported in upper case.
                         if (xpobj.TagName == "*" || e.tagName.Equals(xpobj.TagName, StringComparison.OrdinalIgnoreCase))
                         {
-                            bool flag = true;
+                            bool matches = true;
                             foreach (string filter in xpobj.Filter)
                             {
                                 if (filter.Contains('='))
@@ -502,7 +502,7 @@ namespace pelnerio
                                                 if (e.id == filterValue)
                                                     continue;
 
-                                                flag = false;
+                                                matches = false;
                                                 break;
                                             }
                                             else
@@ -511,7 +511,7 @@ namespace pelnerio
                                                 if (val != null && val.ToString() == filterValue)
                                                     continue;
 
-                                                flag = false;
+                                                matches = false;
                                                 break;
                                             }
                                         }
@@ -550,15 +550,15 @@ namespace pelnerio
                                     {
                                         if (e.getAttribute(filter.Substring(1, filter.Length - 1)) == null)
                                         {
-                                            flag = false;
+                                            matches = false;
                                             break;
                                         }
                                     }
                                     else if (int.TryParse(filter, out s))
                                     {
-                                        if (queue[e.tagName] != s)
+                                        if (tagCount[e.tagName] != s)
                                         {
-                                            flag = false;
+                                            matches = false;
                                             break;
                                         }
                                     }
@@ -568,7 +568,7 @@ namespace pelnerio
                                     }
                                 }
                             }
-                            if (flag)
+                            if (matches)
                                 list.Add(e);
                         }
                     }

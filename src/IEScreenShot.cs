@@ -84,9 +84,9 @@ namespace pelnerio
 
             // The page is drawn by a child window three levels under the control, so the capture
             // target is found by class name at each level.
-            IntPtr intPtr = FindWindowEx(m_browser.Handle, IntPtr.Zero, "Shell Embedding", null);
-            IntPtr intPtr2 = FindWindowEx(intPtr, IntPtr.Zero, "Shell DocObject View", null);
-            IntPtr intPtr3 = FindWindowEx(intPtr2, IntPtr.Zero, "Internet Explorer_Server", null);
+            IntPtr shellEmbedding = FindWindowEx(m_browser.Handle, IntPtr.Zero, "Shell Embedding", null);
+            IntPtr docObjectView = FindWindowEx(shellEmbedding, IntPtr.Zero, "Shell DocObject View", null);
+            IntPtr ieServer = FindWindowEx(docObjectView, IntPtr.Zero, "Internet Explorer_Server", null);
 
             Bitmap bitmap = new Bitmap(clientWidth, clientHeight, pixelFormat);
             var result = new Bitmap(width, height, pixelFormat);
@@ -96,7 +96,6 @@ namespace pelnerio
             Graphics gp = null;
             Image imageSrc = null;
 
-            bool isok;
             int top = 0;
             int num = 0;
             int i;
@@ -134,7 +133,7 @@ namespace pelnerio
                     top = (int)((HTMLDocument)window).documentElement.getAttribute("scrollTop", 0);
                     // With flags 0, the server window paints its current client area into the
                     // bitmap's device context. The result is not checked.
-                    isok = PrintWindow(intPtr3, hdc2, 0);
+                    PrintWindow(ieServer, hdc2, 0);
                     // The DC must be released before the bitmap is read, or GDI+ cannot access it.
                     graphics.ReleaseHdc(hdc2);
                     graphics.Flush();

@@ -29,14 +29,12 @@ namespace pelnerio
 
             WebBrowser webBrowser = IELoad.wb;
 
-            var pos = 0;
             switch (ScrollType)
             {
                 case litcore.ictype.ScrollType.BOTTOM:
                     HtmlWindow window = webBrowser.Document.Window;
-                    pos = 0;
-                    Rectangle scrollRectangle = ((HtmlElement)webBrowser.Document.Body).ScrollRectangle;
-                    window.ScrollTo(pos, scrollRectangle.Height);
+                    Rectangle scrollRectangle = webBrowser.Document.Body.ScrollRectangle;
+                    window.ScrollTo(0, scrollRectangle.Height);
                     API.WriteLog.Invoke("BOTTOM");
                     break;
                 case litcore.ictype.ScrollType.TOP:
@@ -54,11 +52,11 @@ namespace pelnerio
                         {
                             if (this.ScrollType == litcore.ictype.ScrollType.Y)
                             {
-                                will = 0 - will;
+                                will = -will;
                             }
                             // The scroll runs as script in the page's own window through the
                             // ActiveX document, not through the managed HtmlWindow.
-                            IHTMLDocument2 windowObj = (((InternetExplorer)((WebBrowserBase)webBrowser).ActiveXInstance).Document as IHTMLDocument2);
+                            IHTMLDocument2 windowObj = (((InternetExplorer)webBrowser.ActiveXInstance).Document as IHTMLDocument2);
                             string script = this.ScrollType == litcore.ictype.ScrollType.X ? $"window.scrollBy({will},0)" : $"window.scrollBy(0,{will})";
                             windowObj.parentWindow.execScript(script, "JavaScript");
                         }

@@ -27,7 +27,7 @@ namespace pelnerio
             WebBrowser webBrowser = IELoad.wb;
             try
             {
-                InternetExplorer @internet = (InternetExplorer)webBrowser.ActiveXInstance;
+                InternetExplorer ie = (InternetExplorer)webBrowser.ActiveXInstance;
                 IHTMLDocument2 htmldocument;
                 if (!string.IsNullOrEmpty(FrameName))
                 {
@@ -37,7 +37,7 @@ namespace pelnerio
                 }
                 else
                 {
-                    htmldocument = @internet.Document as IHTMLDocument2;
+                    htmldocument = ie.Document as IHTMLDocument2;
                 }
                 if (htmldocument == null)
                 {

@@ -76,7 +76,7 @@ namespace pelnerio
 
                     //开始自带的元素定位查找
                     // Carriage returns are removed too, so CRLF and LF both separate paths.
-                    var paths = ((string)context.ReplaceVar(XPathStr)).Replace("\t", "").Replace("\r", "").Split('\n').ToList();
+                    var paths = context.ReplaceVar(XPathStr).Replace("\t", "").Replace("\r", "").Split('\n').ToList();
                     l = IEXPath.GetHTMLElementsByXPath(doc, paths);
                     // No match means the element is absent. That ends a wait for disappearance,
                     // but a wait for appearance keeps polling.
